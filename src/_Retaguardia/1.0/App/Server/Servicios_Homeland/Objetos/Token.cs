@@ -1,5 +1,7 @@
 using System;
 using System.Web;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.Web.Script;
 using System.Web.Script.Serialization;
 
@@ -41,7 +43,7 @@ namespace CysaRia
 
                 Challenge _Challenge = new Challenge();
 
-                _Challenge.Remoto = HttpContext.Current.Request.UserHostAddress;
+                _Challenge.Remoto = ((RemoteEndpointMessageProperty)OperationContext.Current.IncomingMessageProperties[RemoteEndpointMessageProperty.Name]).Address;
                 _Challenge.UIdentificacion = uIdentificacion;
 
                 string tipoDoc = tokenIdentificacion[0].ToString();
@@ -83,7 +85,7 @@ namespace CysaRia
         private static string AplicarAlgoritmo(string challenge, string usuario, string clave)
         {
             string data = string.Format("{0}||{1}||{2}", challenge, usuario, clave);
-            byte[] hash = System.Security.Cryptography.SHA256.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(data));
+            byte[] hash = System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(data));
             System.Text.StringBuilder hashString = new System.Text.StringBuilder();
             foreach (byte c in hash)
             {
