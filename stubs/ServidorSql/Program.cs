@@ -297,7 +297,6 @@ namespace ServidorSql
             Dictionary<string, object> parametros = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             string texto;
             string nombre = "";
-            List<Conjunto> conjuntos = new List<Conjunto>();
             try
             {
                 if (esRpc)
@@ -327,8 +326,7 @@ namespace ServidorSql
                 {
                     texto = Encoding.Unicode.GetString(lector.ReadBytes(mensaje.Length - (int)lector.BaseStream.Position));
                 }
-                conjuntos = Ejecutar(texto, parametros);
-                foreach (Conjunto conjunto in conjuntos)
+                foreach (Conjunto conjunto in Ejecutar(texto, parametros))
                 {
                     EscribirConjunto(escritor, conjunto, esRpc);
                 }

@@ -17,12 +17,6 @@ namespace ServicioHomeland.Tests
             servicio = fixture.Servicio;
         }
 
-        private static JArray Lista(RespuestaWS respuesta)
-        {
-            Assert.False(respuesta.EsError, respuesta.Mensaje);
-            return JArray.Parse((string)respuesta.ExtraRespuesta.ObjExtra);
-        }
-
         [Fact]
         public void CrearRespuesta_EsElMd5DelChallengeUsuarioYMd5DeLaClave()
         {
@@ -33,7 +27,7 @@ namespace ServicioHomeland.Tests
         [Fact]
         public void Obtener_Clientes_DevuelveLosClientesConSuCuit()
         {
-            JArray clientes = Lista(servicio.Obtener_Clientes(TokenServicio));
+            JArray clientes = ServicioFixture.Lista(servicio.Obtener_Clientes(TokenServicio));
 
             Assert.Equal(2, clientes.Count);
             Assert.Equal("Consorcio Norte", (string)clientes[0]["RazonSocial"]);
@@ -46,7 +40,7 @@ namespace ServicioHomeland.Tests
         [Fact]
         public void Obtener_Objetivos_DevuelveLosObjetivos()
         {
-            JArray objetivos = Lista(servicio.Obtener_Objetivos(TokenServicio));
+            JArray objetivos = ServicioFixture.Lista(servicio.Obtener_Objetivos(TokenServicio));
 
             Assert.Equal(2, objetivos.Count);
             Assert.Equal("Edificio Centro", (string)objetivos[0]["Descripcion"]);
@@ -57,7 +51,7 @@ namespace ServicioHomeland.Tests
         [Fact]
         public void Obtener_Empleados_DevuelveLosEmpleados()
         {
-            JArray empleados = Lista(servicio.Obtener_Empleados(TokenServicio));
+            JArray empleados = ServicioFixture.Lista(servicio.Obtener_Empleados(TokenServicio));
 
             Assert.Equal(2, empleados.Count);
             Assert.Equal("Gómez", (string)empleados[0]["Apellido"]);

@@ -36,12 +36,6 @@ namespace ServicioHomeland.Tests
             return respuesta.ExtraRespuesta.StrExtra;
         }
 
-        private static JArray Lista(RespuestaWS respuesta)
-        {
-            Assert.False(respuesta.EsError, respuesta.Mensaje);
-            return JArray.Parse((string)respuesta.ExtraRespuesta.ObjExtra);
-        }
-
         [Fact]
         public void IniciarSesion_ConLaRespuestaDeCrearRespuesta_DaUnToken()
         {
@@ -79,7 +73,7 @@ namespace ServicioHomeland.Tests
         [Fact]
         public void Obtener_Novedades_DevuelveLosTiposDeNovedad()
         {
-            JArray novedades = Lista(servicio.Obtener_Novedades(Token("30111222", "clave1")));
+            JArray novedades = ServicioFixture.Lista(servicio.Obtener_Novedades(Token("30111222", "clave1")));
 
             Assert.Equal(new[] { "Ingreso", "Egreso", "Franco" }, novedades.Select(n => (string)n["Descripcion"]));
         }
@@ -92,11 +86,11 @@ namespace ServicioHomeland.Tests
             Assert.False(servicio.Registrar_Ingreso(token, "2026-03-02T08:00:00", 1).EsError);
             Assert.False(servicio.Registrar_Egreso(token, "2026-03-03T16:00:00", 1).EsError);
 
-            JArray todas = Lista(servicio.Obtener_Novedades_De_Usuario(token, new DateTime(), new DateTime()));
+            JArray todas = ServicioFixture.Lista(servicio.Obtener_Novedades_De_Usuario(token, new DateTime(), new DateTime()));
             Assert.Equal(new[] { "Ingreso", "Egreso" }, todas.Select(n => (string)n["Novedad"]["Descripcion"]));
             Assert.Equal(new DateTime(2026, 3, 2, 8, 0, 0), (DateTime)todas[0]["FechaNovedad"]);
 
-            JArray delDia = Lista(servicio.Obtener_Novedades_De_Usuario(token, new DateTime(2026, 3, 3), new DateTime(2026, 3, 3)));
+            JArray delDia = ServicioFixture.Lista(servicio.Obtener_Novedades_De_Usuario(token, new DateTime(2026, 3, 3), new DateTime(2026, 3, 3)));
             Assert.Equal("Egreso", (string)delDia.Single()["Novedad"]["Descripcion"]);
         }
 
@@ -111,17 +105,22 @@ namespace ServicioHomeland.Tests
             Assert.True(franco.ExtraRespuesta.LngExtra > 0);
             Assert.False(servicio.Registrar_Novedad(token, ingreso, "2026-04-05T08:00:00", "2026-04-05T12:00:00", 2).EsError);
 
-            JArray novedades = Lista(servicio.Obtener_Novedades_De_Usuario(token, new DateTime(), new DateTime()));
+            JArray novedades = ServicioFixture.Lista(servicio.Obtener_Novedades_De_Usuario(token, new DateTime(), new DateTime()));
             Assert.Equal(new[] { 3, 1 }, novedades.Select(n => (int)n["Novedad"]["IdNovedad"]));
         }
 
         [Fact]
-        public void Registrar_EnUnObjetivoInexistente_DevuelveElErrorDelProcedimiento()
+        public void Registrar_ConDatosQueLaBaseRechaza_DevuelveElError()
         {
-            RespuestaWS respuesta = servicio.Registrar_Ingreso(Token("30111222", "clave1"), "2026-05-01T08:00:00", 999);
+            string token = Token("30111222", "clave1");
 
-            Assert.True(respuesta.EsError);
-            Assert.Equal("No existe el objetivo informado.", respuesta.Mensaje);
+            RespuestaWS objetivoInexistente = servicio.Registrar_Ingreso(token, "2026-05-01T08:00:00", 999);
+            Assert.True(objetivoInexistente.EsError);
+            Assert.Equal("No existe el objetivo informado.", objetivoInexistente.Mensaje);
+
+            RespuestaWS fechaInvalida = servicio.Registrar_Ingreso(token, "mañana", 1);
+            Assert.True(fechaInvalida.EsError);
+            Assert.Equal("No se pudo crear la novedades.", fechaInvalida.Mensaje);
         }
     }
 }

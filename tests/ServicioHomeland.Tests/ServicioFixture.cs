@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
 using CysaRia;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace ServicioHomeland.Tests
@@ -19,6 +20,7 @@ namespace ServicioHomeland.Tests
     {
         public IServicioHomeland Servicio { get; private set; }
 
+        private readonly string baseDatos = Path.Combine(Path.GetTempPath(), "homeland-pruebas-" + Guid.NewGuid() + ".db");
         private readonly Process servidorSql;
         private readonly ServiceHost host;
         private readonly ChannelFactory<IServicioHomeland> fabrica;
@@ -31,7 +33,6 @@ namespace ServicioHomeland.Tests
                 raiz = Path.GetDirectoryName(raiz.TrimEnd('/'));
             }
             string puertoSql = new SqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["cadenaDeConexion"].ConnectionString).DataSource.Split(',')[1];
-            string baseDatos = Path.Combine(Path.GetTempPath(), "homeland-pruebas-" + Guid.NewGuid() + ".db");
             servidorSql = Process.Start(new ProcessStartInfo("dotnet", string.Format("\"{0}\" {1} \"{2}\" \"{3}\" \"{4}\"",
                 Path.Combine(raiz, "stubs", "ServidorSql", "bin", "ServidorSql.dll"), puertoSql, baseDatos,
                 Path.Combine(raiz, "db", "Homeland.sql"), Path.Combine(raiz, "tests", "ServicioHomeland.Tests", "datos.sql")))
@@ -53,11 +54,22 @@ namespace ServicioHomeland.Tests
             Servicio = fabrica.CreateChannel();
         }
 
+        /// <summary>
+        /// La lista en JSON de una respuesta sin error.
+        /// </summary>
+        public static JArray Lista(RespuestaWS respuesta)
+        {
+            Assert.False(respuesta.EsError, respuesta.Mensaje);
+            return JArray.Parse((string)respuesta.ExtraRespuesta.ObjExtra);
+        }
+
         public void Dispose()
         {
             fabrica.Close();
             host.Close();
             servidorSql.Kill();
+            servidorSql.WaitForExit();
+            File.Delete(baseDatos);
         }
     }
 
