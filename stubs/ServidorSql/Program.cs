@@ -355,7 +355,7 @@ namespace ServidorSql
         }
 
         /// <summary>
-        /// Lee el valor de un parámetro según su TYPE_INFO: cadenas, enteros, bits y reales.
+        /// Lee el valor de un parámetro según su TYPE_INFO: cadenas y enteros, lo único que envía el servicio.
         /// </summary>
         static object LeerValor(BinaryReader lector)
         {
@@ -363,7 +363,6 @@ namespace ServidorSql
             switch (tipo)
             {
                 case 0xE7:
-                case 0xEF:
                     int maximo = lector.ReadUInt16();
                     lector.ReadBytes(5);
                     if (maximo != 0xFFFF)
@@ -383,20 +382,9 @@ namespace ServidorSql
                     }
                     return Encoding.Unicode.GetString(texto.ToArray());
                 case 0x26:
-                case 0x68:
-                case 0x6D:
                     lector.ReadByte();
                     byte[] datos = lector.ReadBytes(lector.ReadByte());
-                    if (datos.Length == 0)
-                    {
-                        return null;
-                    }
-                    if (tipo == 0x6D)
-                    {
-                        return datos.Length == 4 ? BitConverter.ToSingle(datos, 0) : BitConverter.ToDouble(datos, 0);
-                    }
-                    return datos.Length == 8 ? BitConverter.ToInt64(datos, 0) : datos.Length == 4 ? BitConverter.ToInt32(datos, 0)
-                        : datos.Length == 2 ? BitConverter.ToInt16(datos, 0) : (long)datos[0];
+                    return datos.Length == 0 ? null : datos.Length == 8 ? BitConverter.ToInt64(datos, 0) : (object)BitConverter.ToInt32(datos, 0);
                 default:
                     throw new InvalidOperationException("Tipo de parámetro no soportado: 0x" + tipo.ToString("X2"));
             }
