@@ -110,7 +110,7 @@ namespace CysaRia
                     daAdaptador.Fill(dsRetorno);
                 }
 
-                int Posicion = p.Count;
+                int Posicion = Comando.Parameters.Count - pS.Count;
 
                 // extrae los parametros de salida y los carga a la colección para enviar
                 for (int i = Posicion; i < Posicion + pS.Count; i++)
@@ -166,6 +166,7 @@ namespace CysaRia
 
         /// <summary>
         /// Ejecuta una consulta de solo lectura
+        /// El lector cierra la conexión cuando se lo cierra.
         /// </summary>
         /// <param name="pesSql"></param>
         /// <returns></returns>
@@ -181,14 +182,11 @@ namespace CysaRia
             {
                 scSql = new SqlCommand(pesSql.Trim(), ConexionDB);
             }
-            SqlDataReader rReturn = scSql.ExecuteReader();
+            SqlDataReader rReturn = scSql.ExecuteReader(CommandBehavior.CloseConnection);
 
             try
             {
-                scSql.Connection.Close();
-                scSql.Connection.Dispose();
                 scSql.Dispose();
-                DesconectarDB();
             }
             catch
             {

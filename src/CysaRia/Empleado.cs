@@ -16,6 +16,7 @@ namespace CysaRia
         public int IdEmpleado { get; internal set; }
 
         [DataMember]
+        [JsonIgnore]
         public string ContraseniaEncriptada { get; internal set; }
 
         private string _pass;

@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
 using CysaRia;
+using ITSur.Fw.Datos;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -57,6 +60,7 @@ namespace ServicioHomeland.Tests
             Assert.Equal("Gómez", (string)empleados[0]["Apellido"]);
             Assert.Equal(30111222L, (long)empleados[0]["NroDocumento"]);
             Assert.Equal("L-002", (string)empleados[1]["LegajoRRHH"]);
+            Assert.Null(empleados[0]["ContraseniaEncriptada"]);
         }
 
         [Fact]
@@ -69,6 +73,7 @@ namespace ServicioHomeland.Tests
             JObject empleado = JObject.Parse((string)respuesta.ExtraRespuesta.ObjExtra);
             Assert.Equal(2, (int)empleado["IdEmpleado"]);
             Assert.Equal("20-30333444-1", (string)empleado["Cuil"]);
+            Assert.Null(empleado["ContraseniaEncriptada"]);
         }
 
         [Fact]
@@ -77,6 +82,25 @@ namespace ServicioHomeland.Tests
             Assert.Null(servicio.Obtener_Clientes("otro"));
             Assert.Null(servicio.Obtener_Objetivos("otro"));
             Assert.Null(servicio.Obtener_Empleados("otro"));
+            Assert.Null(servicio.Obtener_Empleado("otro", "30333444"));
+        }
+
+        [Fact]
+        public void ConexionDatos_LectorAbiertoYParametrosDeSalidaConValoresVacios()
+        {
+            ConexionDatos conexion = new ConexionDatos();
+            conexion.ConectarBD();
+            using (SqlDataReader lector = conexion.EjecutarSpLectura("SELECT Descripcion FROM Novedad ORDER BY IdNovedad"))
+            {
+                Assert.True(lector.Read());
+                Assert.Equal("Ingreso", lector.GetString(0));
+            }
+
+            conexion.ConectarBD();
+            ColeccionParametros parametros = new ColeccionParametros { { "UserId", "pruebas" }, { "Vacio", "" } };
+            ColeccionParametrosSalida salida = new ColeccionParametrosSalida { new ItemParametroSalida { NombreParametro = "Salida", TipoDatoSql = (int)SqlDbType.Int, Longitud = 4 } };
+            Assert.Equal(3, conexion.EjecutaSp("sp_Hl_Novedad_Listar", parametros, salida).Tables[0].Rows.Count);
+            conexion.DesconectarDB();
         }
     }
 }

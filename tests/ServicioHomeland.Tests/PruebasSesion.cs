@@ -1,5 +1,8 @@
 using System;
+using System.Configuration;
+using System.Data.SqlClient;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using CysaRia;
 using Newtonsoft.Json;
@@ -49,6 +52,34 @@ namespace ServicioHomeland.Tests
             Assert.Equal("No existe el usuario informado", servicio.CrearChallengeLogin("DNI/99999999", null).Mensaje);
             Assert.Equal("Surgió un error al intentar buscar el usuario.", servicio.CrearChallengeLogin("30111222", null).Mensaje);
             Assert.Equal("El token es inválido.", servicio.Obtener_Novedades("no-es-un-token").Mensaje);
+
+            // Un challenge vencido, o pedido desde otra dirección, no da token aunque la respuesta sea correcta.
+            string datos = Encriptacion.Desencriptar(servicio.CrearChallengeLogin("DNI/30111222", null).ExtraRespuesta.StrExtra);
+            foreach (string otro in new[] { Regex.Replace(datos, @"Date\(-?\d+\)", "Date(0)"), datos.Replace("127.0.0.1", "10.0.0.1") })
+            {
+                string reto = Encriptacion.Encriptar(otro);
+                Assert.Equal("Credenciales incorrectas.", servicio.CrearTokenDesdeChallenge(reto, servicio.CrearRespuesta(reto, "DNI/30111222", "clave1"), "serie").Mensaje);
+            }
+        }
+
+        [Fact]
+        public void IniciarSesion_SinPoderAgregarLaSesion_NoDaToken()
+        {
+            using (SqlConnection conexion = new SqlConnection(ConfigurationManager.ConnectionStrings["cadenaDeConexion"].ConnectionString))
+            {
+                conexion.Open();
+                new SqlCommand("ALTER TABLE Sesion RENAME TO SesionAparte", conexion).ExecuteNonQuery();
+                try
+                {
+                    RespuestaWS respuesta = IniciarSesion("30111222", "clave1");
+                    Assert.True(respuesta.EsError);
+                    Assert.Equal(3, respuesta.DetalleError.Codigo);
+                }
+                finally
+                {
+                    new SqlCommand("ALTER TABLE SesionAparte RENAME TO Sesion", conexion).ExecuteNonQuery();
+                }
+            }
         }
 
         [Fact]

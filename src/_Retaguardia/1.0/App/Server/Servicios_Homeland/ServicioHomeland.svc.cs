@@ -151,6 +151,12 @@ namespace CysaRia
         public RespuestaWS Obtener_Empleado(string token, string dni)
         {
             Empleado objEmpleado = new Empleado();
+
+            if (token != "<TOKEN_SERVICIO>")
+            {
+                return null;
+            }
+
             return Empleado.ObtenerEmpleado(dni, out objEmpleado);
         }
 

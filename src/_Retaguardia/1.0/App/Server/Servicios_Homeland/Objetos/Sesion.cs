@@ -41,6 +41,7 @@ namespace CysaRia
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {

@@ -12,6 +12,7 @@ namespace CysaRia
     public class Token
     {
         static readonly int MINUTOS_VENCIMIENTO_TOKEN = 99999;
+        static readonly int MINUTOS_VENCIMIENTO_CHALLENGE = 5;
 
         private class Challenge
         {
@@ -45,6 +46,7 @@ namespace CysaRia
 
                 _Challenge.Remoto = ((RemoteEndpointMessageProperty)OperationContext.Current.IncomingMessageProperties[RemoteEndpointMessageProperty.Name]).Address;
                 _Challenge.UIdentificacion = uIdentificacion;
+                _Challenge.Vencimiento = DateTime.UtcNow.AddMinutes(MINUTOS_VENCIMIENTO_CHALLENGE);
 
                 string tipoDoc = tokenIdentificacion[0].ToString();
 
@@ -106,7 +108,9 @@ namespace CysaRia
 
                 string[] tokenIdentificacion = _Challenge.UIdentificacion.Split('/');
 
-                if (tokenIdentificacion.Length < 2 || tokenIdentificacion[0] != "DNI")
+                if (tokenIdentificacion.Length < 2 || tokenIdentificacion[0] != "DNI"
+                    || _Challenge.Vencimiento < DateTime.UtcNow
+                    || _Challenge.Remoto != ((RemoteEndpointMessageProperty)OperationContext.Current.IncomingMessageProperties[RemoteEndpointMessageProperty.Name]).Address)
                 {
                     return new RespuestaWS
                     {
