@@ -3,7 +3,7 @@
 # Responde SOAP en http://127.0.0.1:8080/ServicioHomeland.svc hasta Ctrl-C. Registros y base de datos en ejecucion/.
 set -euo pipefail
 raiz=$(cd "$(dirname "$0")" && pwd)
-servicio="$raiz/src/_Retaguardia/1.0/App/Server/Servicios_Homeland"
+servicio="$raiz/src/CysaRia"
 ejecucion="$raiz/ejecucion"
 mkdir -p "$ejecucion"
 

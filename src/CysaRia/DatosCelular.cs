@@ -1,0 +1,10 @@
+using ITSur.Fw.Datos;
+using Newtonsoft.Json;
+
+namespace CysaRia
+{
+    public class DatosCelular
+    {
+        public DatosCelular() { }
+    }
+}
