@@ -26,7 +26,7 @@ namespace CysaRia
         static internal RespuestaWS Listar_Novedades_De_Empleado(string userIdInet, DateTime fechaDesde, DateTime fechaHasta)
         {
             RespuestaWS respuesta;
-            List<NovedadEmpleado> IdLstEmpleado = new List<NovedadEmpleado>();
+            List<NovedadEmpleado> LstNovedadEmpleado = new List<NovedadEmpleado>();
             ConexionDatos Conexion = new ConexionDatos();
             Conexion.ConectarBD();
             try
@@ -46,25 +46,25 @@ namespace CysaRia
                         Empleado = new Empleado { IdEmpleado = (int)dr["IdEmpleado"], Apellido = Utilidades.IsNull(dr["Empleado"].ToString(), "").Trim() },
                         Novedad = new Novedad { IdNovedad = (int)dr["IdNovedad"], Descripcion = Utilidades.IsNull(dr["Novedad"].ToString(), "").Trim() },
                     };
-                    DateTime TryParse = new DateTime();
-                    DateTime.TryParse(dr["FechaNovedad"].ToString().Trim(), out TryParse);
-                    Nov.FechaNovedad = TryParse;
+                    DateTime dtNovedad = new DateTime();
+                    DateTime.TryParse(dr["FechaNovedad"].ToString().Trim(), out dtNovedad);
+                    Nov.FechaNovedad = dtNovedad;
 
                     DateTime dtAlta = new DateTime();
                     DateTime.TryParse(dr["Fecha Alta"].ToString().Trim(), out dtAlta);
                     Nov.FechaAlta = dtAlta;
 
-                    IdLstEmpleado.Add(Nov);
+                    LstNovedadEmpleado.Add(Nov);
                 }
 
-                if (IdLstEmpleado.Count < 0)
+                if (LstNovedadEmpleado.Count < 0)
                     respuesta = Errores.Error_NoExistenNovedades();
                 else
                     respuesta = new RespuestaWS
                     {
                         EsError = false,
                         Mensaje = "",
-                        ExtraRespuesta = new DatosExtra { ObjExtra = JsonConvert.SerializeObject(IdLstEmpleado) }
+                        ExtraRespuesta = new DatosExtra { ObjExtra = JsonConvert.SerializeObject(LstNovedadEmpleado) }
                     };
 
             }

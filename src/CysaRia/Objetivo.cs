@@ -24,7 +24,7 @@ namespace CysaRia
         static internal RespuestaWS Listar_Objetivos() 
         {
             RespuestaWS respuesta;
-            List<Objetivo> IdLstObjetivo = new List<Objetivo>();
+            List<Objetivo> LstObjetivo = new List<Objetivo>();
             ConexionDatos Conexion = new ConexionDatos();
             Conexion.ConectarBD();
             try
@@ -41,17 +41,17 @@ namespace CysaRia
                     };
 
 
-                    IdLstObjetivo.Add(Objetivo);
+                    LstObjetivo.Add(Objetivo);
                 }
 
-                if (IdLstObjetivo.Count < 0)
+                if (LstObjetivo.Count < 0)
                     respuesta = Errores.Error_NoExistenObjetivos();
                 else
                     respuesta = new RespuestaWS
                     {
                         EsError = false,
                         Mensaje = "",
-                        ExtraRespuesta = new DatosExtra { ObjExtra = JsonConvert.SerializeObject(IdLstObjetivo) }
+                        ExtraRespuesta = new DatosExtra { ObjExtra = JsonConvert.SerializeObject(LstObjetivo) }
                     };
 
             }

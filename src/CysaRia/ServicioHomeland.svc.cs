@@ -53,12 +53,12 @@ namespace CysaRia
             Org.BouncyCastle.Crypto.Digests.MD5Digest md5 = new Org.BouncyCastle.Crypto.Digests.MD5Digest();
             md5.Reset();
             md5.BlockUpdate(encodedBytes, 0, encodedBytes.Length);
-            byte[] hashString = new byte[md5.GetDigestSize()];
-            md5.DoFinal(hashString, 0);
+            byte[] hashSegundoPasoBc = new byte[md5.GetDigestSize()];
+            md5.DoFinal(hashSegundoPasoBc, 0);
 
 
             System.Text.StringBuilder hashStringBc = new System.Text.StringBuilder();
-            foreach (byte c in hashString)
+            foreach (byte c in hashSegundoPasoBc)
             {
                 hashStringBc.Append(c.ToString("x2"));
             }

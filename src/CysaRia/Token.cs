@@ -74,7 +74,7 @@ namespace CysaRia
             }
             catch (Exception x)
             {
-                Utilidades.RegistrarErrorYThrow(x, datosCel);
+                Utilidades.RegistrarError(x, datosCel);
                 return new RespuestaWS
                 {
                     EsError = true,
@@ -101,10 +101,10 @@ namespace CysaRia
 
             try
             {
-                string cadenaTocken = Encriptacion.Desencriptar(challenge);
+                string cadenaToken = Encriptacion.Desencriptar(challenge);
                 JavaScriptSerializer oSerializer = new JavaScriptSerializer();
 
-                Challenge _Challenge = oSerializer.Deserialize<Challenge>(cadenaTocken);
+                Challenge _Challenge = oSerializer.Deserialize<Challenge>(cadenaToken);
 
                 string[] tokenIdentificacion = _Challenge.UIdentificacion.Split('/');
 
@@ -177,7 +177,7 @@ namespace CysaRia
             }
             catch (Exception x)
             {
-                Utilidades.RegistrarErrorYThrow(x);
+                Utilidades.RegistrarError(x);
                 return new RespuestaWS
                 {
                     EsError = true,
@@ -191,10 +191,10 @@ namespace CysaRia
         {
             try
             {
-                string cadenaTocken = Encriptacion.Desencriptar(cadena);
+                string cadenaToken = Encriptacion.Desencriptar(cadena);
 
                 JavaScriptSerializer oSerializer = new JavaScriptSerializer();
-                Token objToken = oSerializer.Deserialize<Token>(cadenaTocken);
+                Token objToken = oSerializer.Deserialize<Token>(cadenaToken);
 
                 objToken.TokenCalculado = cadena;
 
@@ -219,7 +219,7 @@ namespace CysaRia
             }
             catch (Exception x)
             {
-                Utilidades.RegistrarErrorYThrow(x);
+                Utilidades.RegistrarError(x);
                 return new RespuestaWS
                 {
                     EsError = true,

@@ -52,7 +52,7 @@ namespace CysaRia
         /// Registra el error en la salida de errores, que guarda el host, con los datos del celular si se informan.
         /// No relanza la excepción: quien llama devuelve su propia respuesta al usuario.
         /// </summary>
-        public static void RegistrarErrorYThrow(Exception ex, DatosCelular datos = null)
+        public static void RegistrarError(Exception ex, DatosCelular datos = null)
         {
             Console.Error.WriteLine("{0:yyyy-MM-dd HH:mm:ss} {1}{2}", DateTime.Now, ex,
                 datos == null ? "" : "\nDatos del celular: " + Newtonsoft.Json.JsonConvert.SerializeObject(datos));
