@@ -40,7 +40,7 @@ namespace CysaRia
             }
 
             DataSet dsRetorno = new DataSet();
-            SqlCommand scSP = new SqlCommand(spNombre.Trim(), (ConexionDB));
+            SqlCommand scSP = new SqlCommand(spNombre.Trim(), ConexionDB);
             scSP.CommandType = CommandType.StoredProcedure;
             scSP.CommandTimeout = timeOut;
 
@@ -50,11 +50,7 @@ namespace CysaRia
                 {
                     if (Parametro.Value != null && Parametro.Value.ToString() != "")
                     {
-                        Object Valor = Parametro.Value;
-
-                        {
-                            scSP.Parameters.AddWithValue("@P_" + Parametro.Key, Valor);
-                        }
+                        scSP.Parameters.AddWithValue("@P_" + Parametro.Key, Parametro.Value);
                     }
                 }
             }
@@ -64,10 +60,6 @@ namespace CysaRia
                 daAdaptador.Fill(dsRetorno);
                 try
                 {
-                    scSP.Connection.Close();
-                    scSP.Connection.Dispose();
-                    scSP.Dispose();
-                    daAdaptador.Dispose();
                     scSP.Connection.Close();
                     scSP.Connection.Dispose();
                     scSP.Dispose();
@@ -89,7 +81,7 @@ namespace CysaRia
         /// <param name="p"></param>
         /// <param name="pS"></param>
         /// <returns></returns>
-        public System.Data.DataSet EjecutaSp(string SqlString, ColeccionParametros p, ColeccionParametrosSalida pS)
+        public DataSet EjecutaSp(string SqlString, ColeccionParametros p, ColeccionParametrosSalida pS)
         {
             DataSet dsRetorno = new DataSet();
 

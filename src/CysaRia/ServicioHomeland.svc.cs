@@ -150,7 +150,7 @@ namespace CysaRia
         /// <returns></returns>
         public RespuestaWS Obtener_Empleado(string token, string dni)
         {
-            Empleado objEmpleado = new Empleado();
+            Empleado objEmpleado;
 
             if (token != "<TOKEN_SERVICIO>")
             {

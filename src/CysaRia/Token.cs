@@ -48,11 +48,9 @@ namespace CysaRia
                 _Challenge.UIdentificacion = uIdentificacion;
                 _Challenge.Vencimiento = DateTime.UtcNow.AddMinutes(MINUTOS_VENCIMIENTO_CHALLENGE);
 
-                string tipoDoc = tokenIdentificacion[0].ToString();
-
                 Empleado objEmpleado;
 
-                RespuestaWS objRespuesta = Empleado.ObtenerEmpleado(tokenIdentificacion[1].ToString(), out objEmpleado);
+                RespuestaWS objRespuesta = Empleado.ObtenerEmpleado(tokenIdentificacion[1], out objEmpleado);
 
 
                 if (objRespuesta.EsError)
@@ -60,7 +58,7 @@ namespace CysaRia
                     return objRespuesta;
                 }
 
-                _Challenge.UserIdInet = objEmpleado.UserIdInet.ToString();
+                _Challenge.UserIdInet = objEmpleado.UserIdInet;
                 _Challenge.IdUsuario = objEmpleado.IdEmpleado;
 
                 JavaScriptSerializer oSerializer = new JavaScriptSerializer();
@@ -119,10 +117,9 @@ namespace CysaRia
                     };
                 }
 
-                string tipoDoc = tokenIdentificacion[0].ToString();
                 Empleado objEmpleado = null;
 
-                RespuestaWS objRespuesta = Empleado.ObtenerEmpleado(tokenIdentificacion[1].ToString(), out objEmpleado);
+                RespuestaWS objRespuesta = Empleado.ObtenerEmpleado(tokenIdentificacion[1], out objEmpleado);
 
                 if (objRespuesta.EsError)
                 {
@@ -162,8 +159,7 @@ namespace CysaRia
                 tokenRespuesta.IdUsuario = userIdInet;
                 tokenRespuesta.sesionID = nuevaSesion.idSesion.ToString();
 
-                JavaScriptSerializer o2Serializer = new JavaScriptSerializer();
-                string cadenaJSON = o2Serializer.Serialize(tokenRespuesta);
+                string cadenaJSON = oSerializer.Serialize(tokenRespuesta);
                 
                 tokenRespuesta.TokenCalculado = Encriptacion.Encriptar(cadenaJSON);
                 
